@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.SQLite;
+using System.IO;
 using System.Data.Entity;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Linq;
 using System.Windows;
 using DevExpress.Xpf.Grid;
@@ -125,6 +127,33 @@ namespace ERespondentN.Data
             Conn.Database.Connection.ConnectionString = csb.ProviderConnectionString;
 
             return LoadData();
+        }
+
+        /// <summary>
+        /// Creates the tables from the shipped schema when the database file holds none, as a new
+        /// file does.
+        /// </summary>
+        public static void CreateDatabaseIfNotExists()
+        {
+            var conStr = ConfigurationManager.ConnectionStrings[nameof(ERespondentNModelContainer)].ConnectionString;
+            using (var connection = new SQLiteConnection(new EntityConnectionStringBuilder(conStr).ProviderConnectionString))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "SELECT count(*) FROM sqlite_master WHERE type = 'table'";
+                if (Convert.ToInt32(command.ExecuteScalar()) > 0)
+                    return;
+                command.CommandText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "ERespondentN.sql"));
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Address of a service of the receiving centre, from the server and port settings.
+        /// </summary>
+        public static Uri GetServiceUri(string serviceName)
+        {
+            return new Uri($"http://{Settings.Default.ServerRCAddress}:{Settings.Default.ServerRCPort}/{serviceName}");
         }
 
         public static bool LoadData()
@@ -790,7 +819,7 @@ namespace ERespondentN.Data
             return 0;
         }
 
-        public static decimal GetConsumed(Sections section, bool isQuota)
+        public static decimal GetConsumed(Sections section, bool isQuota = true)
         {
             if (Is9010(section) || Is7000(section))
             {
@@ -812,7 +841,7 @@ namespace ERespondentN.Data
             return !isQuota ? section.ConsumedTotalFact : section.ConsumedQuota * section.Produced / 1000;
         }
 
-        public static decimal GetConsumedUnit(Sections section, bool isQuota)
+        public static decimal GetConsumedUnit(Sections section, bool isQuota = true)
         {
             if (Is9001_9100_9010_7000(section))
             {

@@ -164,76 +164,76 @@ namespace ERespondentN.Excel
 
             // Covers the whole header block. Merging its first row spreads the section title
             // across B2:J2, and the outer border frames the full header.
-            using (var rng = rngTable.Range("A1:I5"))
             {
+                var rng = rngTable.Range("A1:I5");
                 rng.Cell("A1").Value = header1;
                 SetRangeStyle(rng);
                 rng.Row(1).Merge();
                 rng.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
             }
-            using (var rng = rngTable.Range("A2:I2"))
             {
+                var rng = rngTable.Range("A2:I2");
                 rng.Cell("A1").Value = header2;
                 SetRangeStyle(rng);
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
                 rng.Row(1).Merge();
             }
-            using (var rng = rngTable.Range("A3:A4"))
             {
+                var rng = rngTable.Range("A3:A4");
                 rng.Cell("A1").Value = "Наименование вида продукции (работ, услуг)";
                 SetColumnBorderAndMerge(rng);
             }
             // Row 5 of the block, which is sheet row 6, holds column designators. Letters mark the
             // descriptive columns and digits mark the numeric ones.
             SetDigitCellStyle(rngTable, "A5", "А");
-            using (var rng = rngTable.Range("B3:B4"))
             {
+                var rng = rngTable.Range("B3:B4");
                 rng.Cell("A1").Value = "Код строки";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "B5", "Б");
-            using (var rng = rngTable.Range("C3:C4"))
             {
+                var rng = rngTable.Range("C3:C4");
                 rng.Cell("A1").Value = "Код по ОКЭД";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "C5", "B");
-            using (var rng = rngTable.Range("D3:D4"))
             {
+                var rng = rngTable.Range("D3:D4");
                 rng.Cell("A1").Value = "Единица измерения";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "D5", "Г");
-            using (var rng = rngTable.Range("E3:E4"))
             {
+                var rng = rngTable.Range("E3:E4");
                 rng.Cell("A1").Value = "Произведено продукции (работ, услуг)" + " за отчетный период";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "E5", "1");
             // Two-column group heading over the norm and actual columns F and G. Its sub-headings
             // sit on the next row.
-            using (var rng = rngTable.Range("F3:G3"))
             {
+                var rng = rngTable.Range("F3:G3");
                 rng.Cell("A1").Value = "Израсходовано на единицу продукции (работы, услуги)" + " за отчетный период,," +
                                        $" {units1}";
                 rng.Style.Border.RightBorder = XLBorderStyleValues.Thin;
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
                 rng.Row(1).Merge();
             }
-            using (var rng = rngTable.Range("F4:F4"))
             {
+                var rng = rngTable.Range("F4:F4");
                 rng.Cell("A1").Value = "по утвержденной норме (предельному уровню)";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "F5", "2");
-            using (var rng = rngTable.Range("G4:G4"))
             {
+                var rng = rngTable.Range("G4:G4");
                 rng.Cell("A1").Value = "фактически";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "G5", "3");
-            using (var rng = rngTable.Range("H3:I3"))
             {
+                var rng = rngTable.Range("H3:I3");
                 rng.Cell("A1").Value = "Израсходовано на всю произведенную продукцию (работу, услугу)" +
                                        " за отчетный период,," +
                                        $" {units2}";
@@ -241,14 +241,14 @@ namespace ERespondentN.Excel
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
                 rng.Row(1).Merge();
             }
-            using (var rng = rngTable.Range("H4:H4"))
             {
+                var rng = rngTable.Range("H4:H4");
                 rng.Cell("A1").Value = "по утвержденной норме (предельному уровню)";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "H5", "4");
-            using (var rng = rngTable.Range("I4:I4"))
             {
+                var rng = rngTable.Range("I4:I4");
                 rng.Cell("A1").Value = "фактически";
                 SetColumnBorderAndMerge(rng);
             }
@@ -282,8 +282,8 @@ namespace ERespondentN.Excel
             var sections = _rvToExcel.Sections.OrderBy((s => s.SortIndex)).Where(s => s.SectionNumber == sectionNumber);
             foreach (var section in sections)
             {
-                using (IXLRange rngTable = workSheet.Range($"B{currentRow}:J{currentRow}"))
                 {
+                    IXLRange rngTable = workSheet.Range($"B{currentRow}:J{currentRow}");
                     rngTable.Style.Border.InsideBorder = XLBorderStyleValues.Thin;
                     rngTable.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
                     // Relative E1:I1 is sheet F:J, the five numeric columns that get the grouped
