@@ -37,9 +37,8 @@ namespace ERespondentN.Data
                 return false;
             if (!OpenExcelFile(excelFileName, out IXLWorksheet worksheet))
                 return false;
-            // The progress maximum is the row count minus 3, one less than the number of rows
-            // walked from row 3 through the last.
-            var progressBar = new ProgressBar("Обработано строк:", worksheet.Rows().Count() - FirstDataRow, 0)
+            // The progress maximum is the number of rows walked from row 3 through the last.
+            var progressBar = new ProgressBar("Обработано строк:", worksheet.Rows().Count() - FirstDataRow + 1, 0)
             {
                 Owner = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault()
             };
@@ -171,7 +170,7 @@ namespace ERespondentN.Data
                 return false;
             // Unit lookup in SetDirProductVales can add and save new units to the local database
             // even though this only writes XML.
-            var progressBar = new ProgressBar("Обработано строк:", worksheet.Rows().Count() - FirstDataRow, 0)
+            var progressBar = new ProgressBar("Обработано строк:", worksheet.Rows().Count() - FirstDataRow + 1, 0)
             {
                 Owner = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault()
             };

@@ -433,7 +433,7 @@ namespace ERespondentN.Data
         public static ReportDetailsData GetReportDetailsData(int idEnt = 0)
         {
             var reportDetailsData = new ReportDetailsData(idEnt);
-            var reportDetailsDataWindow = new ReportDetailsDataEditor(reportDetailsData);
+            var reportDetailsDataWindow = new ReportDetailsDataEditor(reportDetailsData) { Owner = Application.Current.MainWindow };
             // Closing or cancelling the dialog returns null, and no report is created.
             if (reportDetailsDataWindow.ShowDialog() == false)
             {
@@ -483,9 +483,10 @@ namespace ERespondentN.Data
             if (sortIndex == 0)
             {
                 // A new ordinary row goes after the highest ordinary index in its section. With no
-                // ordinary rows, Max gives null and the result is null.
+                // ordinary rows, Max gives null and the row is the first.
                 sortIndex = rv.Sections.Where(s => s.SectionNumber == sectionNumber && !Id9001.Contains(s.IdProduct) && !Id9010.Contains(s.IdProduct)
                     && !Id9100.Contains(s.IdProduct)).Max(s => (int?)s.SortIndex) + 1;
+                sortIndex = sortIndex ?? 1;
             }
 
             return sortIndex;
@@ -677,11 +678,11 @@ namespace ERespondentN.Data
                 errors += "\n\nОтправка годового отчета возможна только в период отчётности за четвёртый квартал.";
             }
 
-            // When no active 9010 product is in the directory, validation stops here and returns
-            // true even if the OKPO or year checks above already added errors.
+            // When no active 9010 product is in the directory, validation stops here with the OKPO
+            // and year checks above.
             if (Id9010.Count == 0)
             {
-                return true;
+                return string.IsNullOrEmpty(errors);
             }
 
             // A section needs an OKED unless it is a no-OKED product or a 9001, 9010 or 9100 total

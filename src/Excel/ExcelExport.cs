@@ -214,7 +214,7 @@ namespace ERespondentN.Excel
             // sit on the next row.
             {
                 var rng = rngTable.Range("F3:G3");
-                rng.Cell("A1").Value = "Израсходовано на единицу продукции (работы, услуги)" + " за отчетный период,," +
+                rng.Cell("A1").Value = Helper.HeaderConsumedOne +
                                        $" {units1}";
                 rng.Style.Border.RightBorder = XLBorderStyleValues.Thin;
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
@@ -234,8 +234,7 @@ namespace ERespondentN.Excel
             SetDigitCellStyle(rngTable, "G5", "3");
             {
                 var rng = rngTable.Range("H3:I3");
-                rng.Cell("A1").Value = "Израсходовано на всю произведенную продукцию (работу, услугу)" +
-                                       " за отчетный период,," +
+                rng.Cell("A1").Value = Helper.HeaderConsumedTotal +
                                        $" {units2}";
                 rng.Style.Border.RightBorder = XLBorderStyleValues.Thin;
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;

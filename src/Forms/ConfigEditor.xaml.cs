@@ -1,6 +1,12 @@
+using System.Data.SQLite;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using DevExpress.Xpf.Bars;
+using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Ribbon;
+using ERespondentN.Data;
 using ERespondentN.Properties;
 using Microsoft.Win32;
 
@@ -17,9 +23,31 @@ namespace ERespondentN.Forms
             InitData();
         }
 
+        /// <summary>
+        /// The region's index plus one is the region digit of the OKPO (see
+        /// Helper.ValidateReportVersion), so the order of the list matters.
+        /// </summary>
         private void InitData()
         {
-            
+            regionComboBox.ItemsSource = new[] { "Брестская", "Витебская", "Гомельская", "Гродненская", "г. Минск", "Минская", "Могилевская" };
+            BindSetting(regionComboBox, Selector.SelectedIndexProperty, nameof(Settings.ServerRCRegion));
+            serverAddressComboBox.IsTextEditable = true;
+            BindSetting(serverAddressComboBox, ComboBox.TextProperty, nameof(Settings.ServerRCAddress));
+            BindSetting(serverPort, TextEdit.EditValueProperty, nameof(Settings.ServerRCPort));
+            BindSetting(serverUpdateAddress, TextEdit.EditValueProperty, nameof(Settings.ServerRCUpdateAddress));
+            BindSetting(userFio, TextEdit.EditValueProperty, nameof(Settings.UserFIO));
+            BindSetting(userEmail, TextEdit.EditValueProperty, nameof(Settings.UserMail));
+            BindSetting(userPhone, TextEdit.EditValueProperty, nameof(Settings.UserPhone));
+
+            var connection = (SQLiteConnection)Helper.Conn.Database.Connection;
+            connection.Open();
+            dataBasePath.Text = connection.FileName;
+            connection.Close();
+        }
+
+        private static void BindSetting(FrameworkElement element, DependencyProperty property, string settingName)
+        {
+            element.SetBinding(property, new Binding(settingName) { Source = Settings.Default, Mode = BindingMode.TwoWay });
         }
 
         /// <summary>

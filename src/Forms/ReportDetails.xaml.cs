@@ -133,9 +133,9 @@ namespace ERespondentN.Forms
 
         private void Local_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only removals that report a starting index trigger a refresh, so the computed
-            // columns and sort order follow the deletion.
-            if (e.Action == NotifyCollectionChangedAction.Remove && e.NewStartingIndex != -1)
+            // Removals trigger a refresh, so the computed columns and sort order follow the
+            // deletion.
+            if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex != -1)
             {
                 gridSections.RefreshData();
             }

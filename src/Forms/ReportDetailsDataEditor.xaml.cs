@@ -19,6 +19,7 @@ namespace ERespondentN.Forms
         {
             this._reportDetailsData = reportDetailsData;
             InitializeComponent();
+            lookUpEditDirEnt.ItemsSource = Helper.Conn.DirEnt.Local;
             // IdEnt 0 means no organisation is set yet, so the first item in the list is selected.
             if (_reportDetailsData.IdEnt == 0)
             {

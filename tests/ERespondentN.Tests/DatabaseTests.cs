@@ -149,5 +149,46 @@ namespace ERespondentN.Tests
             Assert.Null(products[1].DateEnd);
             Assert.Equal(3, Helper.GetDatabaseVersion());
         }
+   
+        [Fact]
+        public void ConsumptionOfRowsAndSectionTotals()
+        {
+            TestDatabase.Open();
+            var tonne = new DirUnit { CodeUnit = "0001", NameUnit = "т" };
+            var percent = new DirUnit { CodeUnit = "%", NameUnit = "%" };
+            var ordinary = TestDatabase.AddProduct("100", tonne, isFuel: true, isHeat: true);
+            var inPercent = TestDatabase.AddProduct("150", percent, isFuel: true);
+            var other = TestDatabase.AddProduct("7000", tonne, isFuel: true);
+            TestDatabase.AddProduct("9001", tonne, isFuel: true);
+            TestDatabase.AddProduct("9010", tonne, isFuel: true);
+            TestDatabase.AddProduct("9100", tonne, isFuel: true);
+            Helper.SetId9Xxx();
+            var version = TestDatabase.AddReport().AddNewReportVersion();
+            var rows = new[]
+            {
+                new Sections { IdProduct = ordinary.IdProduct, Produced = 333, ConsumedQuota = 12.5m, ConsumedTotalFact = 4 },
+                new Sections { IdProduct = inPercent.IdProduct, Produced = 200, ConsumedQuota = 2.5m, ConsumedTotalFact = 5 },
+                new Sections { IdProduct = other.IdProduct, ConsumedTotalQuota = 1.005m, ConsumedTotalFact = 2 },
+                new Sections { IdProduct = ordinary.IdProduct, Produced = 0, ConsumedQuota = 1, ConsumedTotalFact = 3 },
+                new Sections { IdProduct = ordinary.IdProduct, SectionNumber = 2, Produced = 1000, ConsumedQuota = 100, ConsumedTotalFact = 100 }
+            };
+            foreach (var row in rows)
+                version.Sections.Add(row);
+            var total9010 = version.Sections.Single(s => Helper.Is9010(s));
+            total9010.ConsumedTotalQuota = 0.5m;
+            total9010.ConsumedTotalFact = 0.7m;
+            Helper.Conn.SaveChanges();
+
+            (decimal, decimal, decimal, decimal) Consumption(Sections s) =>
+                (Helper.GetConsumedUnit(s), Helper.GetConsumedUnit(s, false), Helper.GetConsumed(s), Helper.GetConsumed(s, false));
+            Assert.Equal((12.5m, 4m / 333 * 1000, 4.1625m, 4m), Consumption(rows[0]));
+            Assert.Equal((2.5m, 2.5m, 5m, 5m), Consumption(rows[1]));
+            Assert.Equal((0m, 0m, 1.005m, 2m), Consumption(rows[2]));
+            Assert.Equal((1m, 0m, 0m, 3m), Consumption(rows[3]));
+            Assert.Equal((0m, 0m, 0.5m, 0.7m), Consumption(total9010));
+            var totals = version.Sections.Where(s => s.SectionNumber == 1 && Helper.Is9001_9100(s)).ToDictionary(s => s.DirProduct.CodeProduct);
+            Assert.Equal((0m, 0m, 4.16m + 5m + 1.01m, 14m), Consumption(totals["9001"]));
+            Assert.Equal((0m, 0m, 10.67m, 14.7m), Consumption(totals["9100"]));
+        }
     }
 }
