@@ -364,7 +364,7 @@ namespace DevExpress.Xpf.Grid
         {
             var view = View as TableView;
             Table.IsReadOnly = view == null || !(view.AllowEditing || view.EditFormShowMode == EditFormShowMode.Dialog);
-            Table.CanUserAddRows = !Table.IsReadOnly && view?.NewItemRowPosition != NewItemRowPosition.None;
+            Table.CanUserAddRows = !Table.IsReadOnly;
         }
 
         private static object GetCellValue(object row, string fieldName) => row?.GetType().GetProperty(fieldName)?.GetValue(row);
