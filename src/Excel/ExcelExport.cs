@@ -152,8 +152,8 @@ namespace ERespondentN.Excel
         /// </summary>
         private void AddSectionHeader(IXLWorksheet workSheet, string header1, string header2, string units1, string units2)
         {
-            // Addresses passed to rngTable.Range and rng.Cell are relative to this range, not to
-            // the sheet. For example, rngTable.Range("A3:A4") is sheet B4:B5, and "A5" is sheet
+            // Addresses passed to RelativeRange and rng.Cell are relative to this range, not to the
+            // sheet. For example, RelativeRange(rngTable, "A3:A4") is sheet B4:B5, and "A5" is sheet
             // row 6.
             IXLRange rngTable = workSheet.Range("B2:J6");
             rngTable.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
@@ -165,21 +165,21 @@ namespace ERespondentN.Excel
             // Covers the whole header block. Merging its first row spreads the section title
             // across B2:J2, and the outer border frames the full header.
             {
-                var rng = rngTable.Range("A1:I5");
+                var rng = RelativeRange(rngTable, "A1:I5");
                 rng.Cell("A1").Value = header1;
                 SetRangeStyle(rng);
                 rng.Row(1).Merge();
                 rng.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
             }
             {
-                var rng = rngTable.Range("A2:I2");
+                var rng = RelativeRange(rngTable, "A2:I2");
                 rng.Cell("A1").Value = header2;
                 SetRangeStyle(rng);
                 rng.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
                 rng.Row(1).Merge();
             }
             {
-                var rng = rngTable.Range("A3:A4");
+                var rng = RelativeRange(rngTable, "A3:A4");
                 rng.Cell("A1").Value = "Наименование вида продукции (работ, услуг)";
                 SetColumnBorderAndMerge(rng);
             }
@@ -187,25 +187,25 @@ namespace ERespondentN.Excel
             // descriptive columns and digits mark the numeric ones.
             SetDigitCellStyle(rngTable, "A5", "А");
             {
-                var rng = rngTable.Range("B3:B4");
+                var rng = RelativeRange(rngTable, "B3:B4");
                 rng.Cell("A1").Value = "Код строки";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "B5", "Б");
             {
-                var rng = rngTable.Range("C3:C4");
+                var rng = RelativeRange(rngTable, "C3:C4");
                 rng.Cell("A1").Value = "Код по ОКЭД";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "C5", "B");
             {
-                var rng = rngTable.Range("D3:D4");
+                var rng = RelativeRange(rngTable, "D3:D4");
                 rng.Cell("A1").Value = "Единица измерения";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "D5", "Г");
             {
-                var rng = rngTable.Range("E3:E4");
+                var rng = RelativeRange(rngTable, "E3:E4");
                 rng.Cell("A1").Value = "Произведено продукции (работ, услуг)" + " за отчетный период";
                 SetColumnBorderAndMerge(rng);
             }
@@ -213,7 +213,7 @@ namespace ERespondentN.Excel
             // Two-column group heading over the norm and actual columns F and G. Its sub-headings
             // sit on the next row.
             {
-                var rng = rngTable.Range("F3:G3");
+                var rng = RelativeRange(rngTable, "F3:G3");
                 rng.Cell("A1").Value = Helper.HeaderConsumedOne +
                                        $" {units1}";
                 rng.Style.Border.RightBorder = XLBorderStyleValues.Thin;
@@ -221,19 +221,19 @@ namespace ERespondentN.Excel
                 rng.Row(1).Merge();
             }
             {
-                var rng = rngTable.Range("F4:F4");
+                var rng = RelativeRange(rngTable, "F4:F4");
                 rng.Cell("A1").Value = "по утвержденной норме (предельному уровню)";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "F5", "2");
             {
-                var rng = rngTable.Range("G4:G4");
+                var rng = RelativeRange(rngTable, "G4:G4");
                 rng.Cell("A1").Value = "фактически";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "G5", "3");
             {
-                var rng = rngTable.Range("H3:I3");
+                var rng = RelativeRange(rngTable, "H3:I3");
                 rng.Cell("A1").Value = Helper.HeaderConsumedTotal +
                                        $" {units2}";
                 rng.Style.Border.RightBorder = XLBorderStyleValues.Thin;
@@ -241,13 +241,13 @@ namespace ERespondentN.Excel
                 rng.Row(1).Merge();
             }
             {
-                var rng = rngTable.Range("H4:H4");
+                var rng = RelativeRange(rngTable, "H4:H4");
                 rng.Cell("A1").Value = "по утвержденной норме (предельному уровню)";
                 SetColumnBorderAndMerge(rng);
             }
             SetDigitCellStyle(rngTable, "H5", "4");
             {
-                var rng = rngTable.Range("I4:I4");
+                var rng = RelativeRange(rngTable, "I4:I4");
                 rng.Cell("A1").Value = "фактически";
                 SetColumnBorderAndMerge(rng);
             }
@@ -287,7 +287,7 @@ namespace ERespondentN.Excel
                     rngTable.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
                     // Relative E1:I1 is sheet F:J, the five numeric columns that get the grouped
                     // number format.
-                    SetDecimalCellsStyle(rngTable.Range("E1:I1").Row(1));
+                    SetDecimalCellsStyle(RelativeRange(rngTable, "E1:I1").Row(1));
                     rngTable.Row(1).Cells().Style.Alignment.SetWrapText();
                     // A non-empty comment is appended to the product name in parentheses.
                     rngTable.Row(1).Cell(1).Value = string.IsNullOrEmpty(section.Comment) ? section.DirProduct.NameProduct : section.DirProduct.NameProduct + " (" + section.Comment + ")";
@@ -317,6 +317,15 @@ namespace ERespondentN.Excel
             {
                 cell.Style.NumberFormat.Format = NumberFormat;
             }
+        }
+
+        /// <summary>
+        /// The part of rng between the two corner cells of address, both read relative to rng.
+        /// </summary>
+        private static IXLRange RelativeRange(IXLRange rng, string address)
+        {
+            var corners = address.Split(':');
+            return rng.Range(rng.Cell(corners[0]), rng.Cell(corners[1]));
         }
 
         private static void SetDigitCellStyle(IXLRange rngTable, string cell, string val)
