@@ -28,6 +28,7 @@ namespace ERespondentN
             }
 
             new DirProductXmlImporter().Import();
+            Helper.SetId9Xxx();
 
             MainWindow = new MainWindow();
             MainWindow.Show();

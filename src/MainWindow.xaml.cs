@@ -98,6 +98,11 @@ namespace ERespondentN
             UpdateButtons();
         }
 
+        private void GridTickets_OnCurrentItemChanged(object sender, EventArgs e)
+        {
+            UpdateButtons();
+        }
+
         private void ShowVersion(ReportVersion version)
         {
             if (version != null)

@@ -51,8 +51,8 @@ namespace ERespondentN.Forms
         }
 
         /// <summary>
-        /// Proxy mode, address, port and authentication are bound two-way to Settings.Default, so
-        /// they change in memory at once; this only writes them to disk.
+        /// Proxy mode, address, port, authentication, login and password are bound two-way to
+        /// Settings.Default, so they change in memory at once; this only writes them to disk.
         /// </summary>
         private void SaveItem_OnItemClick(object sender, ItemClickEventArgs e)
         {

@@ -1,17 +1,26 @@
 using System;
 using System.Net;
+using System.Net.Http;
 
 namespace ERespondentN.Send
 {
     /// <summary>
     /// IWebProxy wrapper over a WebProxy built from the saved proxy settings; SetProxy installs it
-    /// as the process-wide default proxy.
+    /// as the process-wide default proxy, for WebRequest and for HttpClient, which WCF sends through.
     /// </summary>
     public class CustomUserProxy : IWebProxy
     {
         private WebProxy _webProxy;
         private string _port;
         private string _host;
+
+        // HttpClient.DefaultProxy as it was before any SetProxy replaced it: the system proxy.
+        private static readonly IWebProxy SystemProxy;
+
+        static CustomUserProxy()
+        {
+            SystemProxy = HttpClient.DefaultProxy;
+        }
 
         public string Port
         {
@@ -79,6 +88,7 @@ namespace ERespondentN.Send
             if (Properties.Settings.Default.ProxyMode == 0)
             {
                 GlobalProxySelection.Select = null;
+                HttpClient.DefaultProxy = new WebProxy();
                 return;
             }
 
@@ -107,11 +117,13 @@ namespace ERespondentN.Send
                     {
                         _webProxy.UseDefaultCredentials = false;
                         SetCredentials(new NetworkCredential(Login, Password));
+                        SystemProxy.Credentials = _webProxy.Credentials;
                     }
 
                     // The default proxy is replaced by this object even when the authentication
                     // branch did not run.
                     GlobalProxySelection.Select = this;
+                    HttpClient.DefaultProxy = SystemProxy;
 
 
                     break;
@@ -125,6 +137,7 @@ namespace ERespondentN.Send
                         SetCredentials(new NetworkCredential(Login, Password));
                     }
                     GlobalProxySelection.Select = this;
+                    HttpClient.DefaultProxy = this;
                     break;
                 default:
                     break;

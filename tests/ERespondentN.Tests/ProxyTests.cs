@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Http;
 using ERespondentN.Properties;
 using ERespondentN.Send;
 using Xunit;
@@ -10,33 +11,35 @@ namespace ERespondentN.Tests
     {
         private static readonly Uri Destination = new Uri("http://rc.example/ServiceReceive.svc");
 
+        /// <summary>
+        /// Checks HttpClient.DefaultProxy, which the WCF client sends through. The system proxy is
+        /// stood in for by a proxy set before CustomUserProxy is first used in this process.
+        /// </summary>
         [Fact]
         public void SetProxyFollowsTheProxyMode()
         {
-            Settings.Default.ProxyAuthorization = true;
+            HttpClient.DefaultProxy = new WebProxy("http://system.example:8080");
             Settings.Default.ProxyUser = "user";
             Settings.Default.ProxyPass = "pass";
             Settings.Default.ProxyAddress = "proxy.example";
             Settings.Default.ProxyPort = "3128";
 
-            Settings.Default.ProxyMode = 0;
-            WebRequest.DefaultWebProxy = new WebProxy("http://old.example:8080");
-            new CustomUserProxy().SetProxy();
-            Assert.Null(WebRequest.DefaultWebProxy);
-
-            Settings.Default.ProxyMode = 1;
-            WebRequest.DefaultWebProxy = new WebProxy("http://system.example:8080");
-            new CustomUserProxy().SetProxy();
-            var systemProxy = Assert.IsType<CustomUserProxy>(WebRequest.DefaultWebProxy);
-            Assert.Equal(new Uri("http://system.example:8080/"), systemProxy.GetProxy(Destination));
-            Assert.Equal("user", ((NetworkCredential)systemProxy.Credentials).UserName);
-
             Settings.Default.ProxyMode = 2;
             Settings.Default.ProxyAuthorization = false;
             new CustomUserProxy().SetProxy();
-            var userProxy = Assert.IsType<CustomUserProxy>(WebRequest.DefaultWebProxy);
-            Assert.Equal(new Uri("http://proxy.example:3128/"), userProxy.GetProxy(Destination));
-            Assert.Null(userProxy.Credentials);
+            Assert.Equal(new Uri("http://proxy.example:3128/"), HttpClient.DefaultProxy.GetProxy(Destination));
+            Assert.Null(HttpClient.DefaultProxy.Credentials);
+
+            Settings.Default.ProxyMode = 1;
+            Settings.Default.ProxyAuthorization = true;
+            new CustomUserProxy().SetProxy();
+            Assert.Equal(new Uri("http://system.example:8080/"), HttpClient.DefaultProxy.GetProxy(Destination));
+            var credentials = (NetworkCredential)HttpClient.DefaultProxy.Credentials;
+            Assert.Equal(("user", "pass"), (credentials.UserName, credentials.Password));
+
+            Settings.Default.ProxyMode = 0;
+            new CustomUserProxy().SetProxy();
+            Assert.True(HttpClient.DefaultProxy.IsBypassed(Destination));
         }
     }
 }
