@@ -290,7 +290,7 @@ namespace ERespondentN.Forms
 
             // Every committed row is written to the database at once, then the grid is refreshed
             // so the computed columns show the new values.
-            Helper.SaveChanges(true);
+            SaveChanges();
 
             gridSections.RefreshData();
         }
@@ -314,9 +314,10 @@ namespace ERespondentN.Forms
             var section = e.Row as Sections;
             int idProduct = section.IdProduct;
 
-            // SortIndex is recomputed from the product on every validation, so a new row's initial
-            // -1 is replaced before it is saved.
-            section.SortIndex = Helper.GetSortIndex(_rv, _currentSectionNumber, idProduct);
+            // A new row's initial -1 is replaced by the sort index for its product before it is
+            // saved; an edited row keeps its place.
+            if (section.SortIndex == -1)
+                section.SortIndex = Helper.GetSortIndex(_rv, _currentSectionNumber, idProduct);
 
             // Validness
 
@@ -516,11 +517,12 @@ namespace ERespondentN.Forms
 
         private void ValidateReportVersion_ItemClick(object sender, ItemClickEventArgs e)
         {
+            // Pending edits are saved first, so the check's result below is not cleared as an
+            // edit when the window closes.
+            SaveChanges();
             string message;
             if (Helper.ValidateReportVersion(_rv, out message))
             {
-                // The verification flag is changed only in memory here; it is written by the next
-                // save.
                 _rv.IsVerified = true;
                 MessageBox.Show("Контроль пройден.", "Контроль", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -529,6 +531,7 @@ namespace ERespondentN.Forms
                 _rv.IsVerified = false;
                 MessageBox.Show(this, "Контроль не пройден. Ошибки:\n\n" + message, "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            Helper.SaveChanges(true);
 
         }
 

@@ -10,6 +10,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -54,17 +55,31 @@ namespace DevExpress.Xpf.Grid
     }
 
     /// <summary>
-    /// Holds columns and nested bands; the grid shows their columns in order.
+    /// Holds columns and nested bands; the grid shows their columns in order, each under the
+    /// headers of its bands.
     /// </summary>
     [ContentProperty(nameof(Items))]
     public class GridControlBand : DependencyObject
     {
-        public object Header { get; set; }
+        public static readonly DependencyProperty HeaderProperty =
+            DependencyProperty.Register(nameof(Header), typeof(object), typeof(GridControlBand));
+
+        public object Header
+        {
+            get => GetValue(HeaderProperty);
+            set => SetValue(HeaderProperty, value);
+        }
 
         public List<DependencyObject> Items { get; } = new List<DependencyObject>();
 
-        internal IEnumerable<GridColumn> AllColumns() =>
-            Items.SelectMany(i => i is GridControlBand band ? band.AllColumns() : new[] { (GridColumn)i });
+        /// <summary>
+        /// Each column with the bands it stands in, outermost first.
+        /// </summary>
+        internal IEnumerable<(GridColumn Column, GridControlBand[] Bands)> AllColumns(GridControlBand[] outer)
+        {
+            var bands = outer.Append(this).ToArray();
+            return Items.SelectMany(i => i is GridControlBand band ? band.AllColumns(bands) : new[] { ((GridColumn)i, bands) });
+        }
     }
 
     public class GridColumnDataEventArgs : EventArgs
@@ -215,6 +230,8 @@ namespace DevExpress.Xpf.Grid
         public GridControl()
         {
             Table = new DataGrid { AutoGenerateColumns = false, IsReadOnly = true, SelectionMode = DataGridSelectionMode.Single };
+            // Cells read and show numbers in the current culture, not in WPF's default en-US.
+            Table.Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag);
             Content = Table;
             Table.SelectionChanged += (s, e) => CurrentItemChanged?.Invoke(this, EventArgs.Empty);
             Table.BeginningEdit += Table_BeginningEdit;
@@ -281,6 +298,12 @@ namespace DevExpress.Xpf.Grid
         internal int FocusedRowHandle => Table.SelectedItem == null ? InvalidRowHandle : _rows.IndexOf(Table.SelectedItem);
 
         public void BeginDataUpdate() { }
+
+        public override void EndInit()
+        {
+            base.EndInit();
+            ApplyFilterAndSort();
+        }
 
         public void EndDataUpdate() => RefreshData();
 
@@ -350,6 +373,9 @@ namespace DevExpress.Xpf.Grid
         internal void AddNewRow()
         {
             Table.Focus();
+            // The new-item row has no cells to edit until it is drawn.
+            Table.ScrollIntoView(CollectionView.NewItemPlaceholder);
+            Table.UpdateLayout();
             Table.CurrentCell = new DataGridCellInfo(CollectionView.NewItemPlaceholder, Table.Columns.FirstOrDefault());
             Table.BeginEdit();
         }
@@ -373,6 +399,9 @@ namespace DevExpress.Xpf.Grid
         {
             if (_rows == null)
                 return;
+            // The view cannot be filtered or sorted while a row is being edited.
+            if ((_rows.IsAddingNew || _rows.IsEditingItem) && !Table.CommitEdit(DataGridEditingUnit.Row, true))
+                Table.CancelEdit(DataGridEditingUnit.Row);
             _rows.Filter = _fixedFilter == null ? null : new Predicate<object>(_fixedFilter.Fit);
             _rows.SortDescriptions.Clear();
             foreach (var sort in SortInfo)
@@ -418,11 +447,15 @@ namespace DevExpress.Xpf.Grid
         private void BuildTableColumns()
         {
             Table.Columns.Clear();
-            foreach (var column in Columns.Concat(Bands.SelectMany(b => b.AllColumns())).Where(c => c.Visible))
+            var columns = Columns.Select(c => (Column: c, Bands: new GridControlBand[0]))
+                .Concat(Bands.SelectMany(b => b.AllColumns(new GridControlBand[0])));
+            foreach (var (column, bands) in columns.Where(c => c.Column.Visible))
             {
                 DataGridColumn tableColumn;
                 if (column.UnboundType != UnboundColumnType.Bound)
                     tableColumn = new DataGridTextColumn { Binding = new Binding { Converter = new UnboundValue(this, column), Mode = BindingMode.OneWay }, IsReadOnly = true };
+                else if (column.EditSettings is LookUpEditSettings { PopupContentTemplate: not null } popupLookUp)
+                    tableColumn = new PopupLookUpColumn(column.FieldName, popupLookUp);
                 else if (column.EditSettings is LookUpEditSettings lookUp)
                     tableColumn = new DataGridComboBoxColumn
                     {
@@ -433,10 +466,77 @@ namespace DevExpress.Xpf.Grid
                     };
                 else
                     tableColumn = new DataGridTextColumn { Binding = new Binding(column.FieldName) };
-                tableColumn.Header = column.Header;
+                tableColumn.Header = HeaderUnderBands(column, bands);
                 tableColumn.IsReadOnly |= column.ReadOnly || column.AllowEditing == DefaultBoolean.False;
                 Table.Columns.Add(tableColumn);
             }
+        }
+
+        private static object HeaderUnderBands(GridColumn column, GridControlBand[] bands)
+        {
+            if (bands.Length == 0)
+                return column.Header;
+            var header = new StackPanel();
+            foreach (var band in bands)
+            {
+                var bandHeader = new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 160 };
+                bandHeader.SetBinding(TextBlock.TextProperty, new Binding(nameof(GridControlBand.Header)) { Source = band });
+                header.Children.Add(bandHeader);
+            }
+            header.Children.Add(new TextBlock { Text = column.Header?.ToString() });
+            return header;
+        }
+
+        /// <summary>
+        /// A lookup column whose drop-down is the grid made from the settings' PopupContentTemplate
+        /// (its PART_GridControl) over the lookup's items; picking a row there sets the cell's
+        /// value. The cell shows the DisplayMember of the item with the cell's value.
+        /// </summary>
+        private class PopupLookUpColumn : DataGridColumn, IValueConverter
+        {
+            private readonly string _fieldName;
+            private readonly LookUpEditSettings _lookUp;
+
+            public PopupLookUpColumn(string fieldName, LookUpEditSettings lookUp)
+            {
+                _fieldName = fieldName;
+                _lookUp = lookUp;
+            }
+
+            protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
+            {
+                var text = new TextBlock();
+                text.SetBinding(TextBlock.TextProperty, new Binding(_fieldName) { Converter = this, Mode = BindingMode.OneWay });
+                return text;
+            }
+
+            protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem)
+            {
+                var content = new Control { Template = _lookUp.PopupContentTemplate, Width = _lookUp.PopupWidth, Height = 300 };
+                var popup = new Popup { Child = content, StaysOpen = false };
+                var editor = new StackPanel { Children = { GenerateElement(cell, dataItem), popup } };
+                editor.Loaded += (s, e) => popup.IsOpen = true;
+                editor.Unloaded += (s, e) => popup.IsOpen = false;
+                content.ApplyTemplate();
+                if (content.Template.FindName("PART_GridControl", content) is GridControl grid)
+                {
+                    grid.View.AllowEditing = false;
+                    grid.ItemsSource = _lookUp.ItemsSource;
+                    grid.CurrentItemChanged += (s, e) =>
+                    {
+                        if (grid.CurrentItem == null)
+                            return;
+                        dataItem.GetType().GetProperty(_fieldName).SetValue(dataItem, GetCellValue(grid.CurrentItem, _lookUp.ValueMember));
+                        popup.IsOpen = false;
+                    };
+                }
+                return editor;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+                GetCellValue(_lookUp.ItemsSource?.Cast<object>().FirstOrDefault(i => Equals(GetCellValue(i, _lookUp.ValueMember), value)), _lookUp.DisplayMember);
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
         }
 
         private class UnboundValue : IValueConverter
