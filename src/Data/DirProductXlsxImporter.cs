@@ -227,8 +227,8 @@ namespace ERespondentN.Data
         }
 
         /// <summary>
-        /// Only IOException is caught; other load errors propagate. Keeps the workbook in a field,
-        /// so it outlives the call.
+        /// Any load error, such as a locked, corrupt or non-spreadsheet file, is shown and gives
+        /// false. Keeps the workbook in a field, so it outlives the call.
         /// </summary>
         private bool OpenExcelFile(string excelFileName, out IXLWorksheet worksheet)
         {
@@ -239,7 +239,7 @@ namespace ERespondentN.Data
             {
                 _xlWorkbook = new XLWorkbook(excelFileName, XLEventTracking.Disabled);
             }
-            catch (IOException ex)
+            catch (Exception ex)
             {
                 MessageBox.Show(
                     $"Невозможно открыть файл [{excelFileName}]\n[{ex.Message}]",

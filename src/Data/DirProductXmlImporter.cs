@@ -43,10 +43,10 @@ namespace ERespondentN.Data
         }
 
         /// <summary>
-        /// Returns false when there is no file or nothing newer than the current version. Each
-        /// Database block newer than the stored version is applied in document order, and the
-        /// stored version is set after each block, so a failure part-way keeps the blocks already
-        /// done.
+        /// Returns false when there is no file or nothing newer than the current version. The SQL
+        /// of every Database block newer than the stored version runs first; then each block's data
+        /// is applied in document order and the stored version is set after it, so a failure
+        /// part-way keeps the blocks already done, and a retry runs the SQL of the rest again.
         /// </summary>
         public bool Import(bool isSilent = true)
         {

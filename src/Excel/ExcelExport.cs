@@ -374,9 +374,9 @@ namespace ERespondentN.Excel
             try
             {
                 _Application excelApp = new Microsoft.Office.Interop.Excel.Application();
+                CultureInfo tmpCultureInfo = Thread.CurrentThread.CurrentCulture;
                 try
                 {
-                    CultureInfo tmpCultureInfo = Thread.CurrentThread.CurrentCulture;
                     // Excel automation calls can fail when the thread culture differs from Excel's
                     // own language, so the file is opened under en-US and the previous culture is
                     // put back afterwards.
@@ -387,6 +387,7 @@ namespace ERespondentN.Excel
                 }
                 catch (Exception e)
                 {
+                    Thread.CurrentThread.CurrentCulture = tmpCultureInfo;
                     excelApp.Quit();
                     MessageBox.Show(e.StackTrace, "Внимание!", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }

@@ -28,7 +28,7 @@ namespace ERespondentN.Forms
             progressBarEdit.Minimum = minValue;
             progressBarEdit.Maximum = maxValue;
             progressBarEdit.SmallStep = 1;
-            progressBarEdit.DisplayFormatString = "{}{0}%";
+            progressBarEdit.DisplayFormatString = "{0}%";
             progressBarEdit.EndInit();
         }
 

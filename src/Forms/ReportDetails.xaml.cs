@@ -477,7 +477,7 @@ namespace ERespondentN.Forms
             var nextVisibleIndex = currVidibleIndex + 1;
             var nextRowHandle = gridSections.GetRowHandleByVisibleIndex(nextVisibleIndex);
 
-            if (gridSections.IsValidRowHandle(nextRowHandle))
+            if (section != null && gridSections.IsValidRowHandle(nextRowHandle))
             {
                 var nextSection = (Sections)gridSections.GetRow(nextRowHandle);
                 var sortIndex = nextSection.SortIndex;
@@ -504,7 +504,8 @@ namespace ERespondentN.Forms
             var nextVisibleIndex = currVidibleIndex - 1;
             var nextRowHandle = gridSections.GetRowHandleByVisibleIndex(nextVisibleIndex);
 
-            if (gridSections.IsValidRowHandle(nextRowHandle))
+            // A row at 9000 or more stays at the bottom, so it is never moved up.
+            if (section != null && gridSections.IsValidRowHandle(nextRowHandle) && section.SortIndex < 9000)
             {
                 var nextSection = (Sections)gridSections.GetRow(nextRowHandle);
                 var sortIndex = nextSection.SortIndex;

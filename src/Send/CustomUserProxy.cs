@@ -5,8 +5,9 @@ using System.Net.Http;
 namespace ERespondentN.Send
 {
     /// <summary>
-    /// IWebProxy wrapper over a WebProxy built from the saved proxy settings; SetProxy installs it
-    /// as the process-wide default proxy, for WebRequest and for HttpClient, which WCF sends through.
+    /// IWebProxy wrapper over a WebProxy built from the saved proxy settings; SetProxy installs it,
+    /// or in mode 1 the system proxy, as the process-wide default proxy, for WebRequest and for
+    /// HttpClient, which WCF sends through.
     /// </summary>
     public class CustomUserProxy : IWebProxy
     {
@@ -120,9 +121,9 @@ namespace ERespondentN.Send
                         SystemProxy.Credentials = _webProxy.Credentials;
                     }
 
-                    // The default proxy is replaced by this object even when the authentication
-                    // branch did not run.
-                    GlobalProxySelection.Select = this;
+                    // The default proxy is the system proxy as it was before any SetProxy, even
+                    // when the authentication branch did not run.
+                    GlobalProxySelection.Select = SystemProxy;
                     HttpClient.DefaultProxy = SystemProxy;
 
 

@@ -50,9 +50,9 @@ namespace ERespondentN.Send
         }
 
         /// <summary>
-        /// Builds the message and starts the worker; each call adds the DoWork and
-        /// RunWorkerCompleted handlers again to the same worker, and RunWorkerAsync throws if the
-        /// worker is still busy.
+        /// Builds the message and starts the worker; the DoWork and RunWorkerCompleted handlers are
+        /// attached once however often Send is called, and RunWorkerAsync throws if the worker is
+        /// still busy.
         /// </summary>
         public void Send(ReportVersion version, AvCryptMail obj)
         {
@@ -282,11 +282,15 @@ namespace ERespondentN.Send
                 // Logout runs again on every path, including after Login has failed.
                 _objAvCrypt?.Logout();
 
-                // A faulted WCF client throws on Close, so Close is skipped when the state is
+                // A faulted WCF client throws on Close, so it is aborted instead when the state is
                 // Faulted.
                 if (!remoteEndpoint.State.ToString().Equals("Faulted"))
                 {
                     remoteEndpoint.Close();
+                }
+                else
+                {
+                    remoteEndpoint.Abort();
                 }
             }
             return ticket;
@@ -294,9 +298,11 @@ namespace ERespondentN.Send
 
         private void InitializeBackgroundWorker()
         {
+            _backgroundWorkerSend.DoWork -= BackgroundWorkerSend_DoWork;
             _backgroundWorkerSend.DoWork +=
                 BackgroundWorkerSend_DoWork;
 
+            _backgroundWorkerSend.RunWorkerCompleted -= BackgroundWorkerSend_RunWorkerCompleted;
             _backgroundWorkerSend.RunWorkerCompleted +=
                 BackgroundWorkerSend_RunWorkerCompleted;
         }
@@ -316,8 +322,8 @@ namespace ERespondentN.Send
         {
             try
             {
-                // If DoWork threw, reading e.Result throws, and the catch below shows a generic
-                // message without raising CompileTicket.
+                // If DoWork threw, reading e.Result throws, and the catch below shows the error
+                // without raising CompileTicket.
                 _ticketT = (Ticket)e.Result;
 
                 var ticket = new Data.Ticket();
@@ -334,7 +340,7 @@ namespace ERespondentN.Send
             }
             catch (Exception exCommon)
             {
-                MessageBox.Show("Ошибка при обработке или получении квитанции.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Ошибка при обработке или получении квитанции.\n" + (e.Error ?? exCommon).Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
     }

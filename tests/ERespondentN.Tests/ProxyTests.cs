@@ -34,6 +34,7 @@ namespace ERespondentN.Tests
             Settings.Default.ProxyAuthorization = true;
             new CustomUserProxy().SetProxy();
             Assert.Equal(new Uri("http://system.example:8080/"), HttpClient.DefaultProxy.GetProxy(Destination));
+            Assert.Equal(new Uri("http://system.example:8080/"), WebRequest.DefaultWebProxy.GetProxy(Destination));
             var credentials = (NetworkCredential)HttpClient.DefaultProxy.Credentials;
             Assert.Equal(("user", "pass"), (credentials.UserName, credentials.Password));
 
