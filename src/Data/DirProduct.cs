@@ -10,17 +10,17 @@ namespace ERespondentN.Data
     /// </summary>
     public class DirProduct : INotifyPropertyChanged
     {
-        private int cl;
-        private string cm;
-        private string cn;
-        private bool co;
-        private bool cp;
-        private bool cq;
-        private int cr;
-        private Nullable<System.DateTime> cs;
-        private Nullable<System.DateTime> ct;
-        private DirUnit cu;
-        private ICollection<Sections> cv;
+        private int _idProduct;
+        private string _codeProduct;
+        private string _nameProduct;
+        private bool _isFuel;
+        private bool _isHeat;
+        private bool _isElectro;
+        private int _idUnit;
+        private Nullable<System.DateTime> _dateStart;
+        private Nullable<System.DateTime> _dateEnd;
+        private DirUnit _dirUnit;
+        private ICollection<Sections> _section1Fuels;
 
         public DirProduct()
         {
@@ -32,12 +32,12 @@ namespace ERespondentN.Data
     
         public int IdProduct
         {
-            get { return cl; }
+            get { return _idProduct; }
             set
             {
-                if (cl != value)
+                if (_idProduct != value)
                 {
-                    cl = value;
+                    _idProduct = value;
                     OnPropertyChanged("IdProduct");
                 }
             }
@@ -45,14 +45,14 @@ namespace ERespondentN.Data
     
         public string CodeProduct
         {
-            get { return cm; }
+            get { return _codeProduct; }
             set
             {
                 // Ordinal comparison means a change in letter case alone counts as a change and is
                 // announced.
-                if (!string.Equals(cm, value, StringComparison.Ordinal))
+                if (!string.Equals(_codeProduct, value, StringComparison.Ordinal))
                 {
-                    cm = value;
+                    _codeProduct = value;
                     OnPropertyChanged("CodeProduct");
                 }
             }
@@ -60,12 +60,12 @@ namespace ERespondentN.Data
     
         public string NameProduct
         {
-            get { return cn; }
+            get { return _nameProduct; }
             set
             {
-                if (!string.Equals(cn, value, StringComparison.Ordinal))
+                if (!string.Equals(_nameProduct, value, StringComparison.Ordinal))
                 {
-                    cn = value;
+                    _nameProduct = value;
                     OnPropertyChanged("NameProduct");
                 }
             }
@@ -73,12 +73,12 @@ namespace ERespondentN.Data
     
         public bool IsFuel
         {
-            get { return co; }
+            get { return _isFuel; }
             set
             {
-                if (co != value)
+                if (_isFuel != value)
                 {
-                    co = value;
+                    _isFuel = value;
                     OnPropertyChanged("IsFuel");
                 }
             }
@@ -86,12 +86,12 @@ namespace ERespondentN.Data
     
         public bool IsHeat
         {
-            get { return cp; }
+            get { return _isHeat; }
             set
             {
-                if (cp != value)
+                if (_isHeat != value)
                 {
-                    cp = value;
+                    _isHeat = value;
                     OnPropertyChanged("IsHeat");
                 }
             }
@@ -99,12 +99,12 @@ namespace ERespondentN.Data
     
         public bool IsElectro
         {
-            get { return cq; }
+            get { return _isElectro; }
             set
             {
-                if (cq != value)
+                if (_isElectro != value)
                 {
-                    cq = value;
+                    _isElectro = value;
                     OnPropertyChanged("IsElectro");
                 }
             }
@@ -112,12 +112,12 @@ namespace ERespondentN.Data
     
         public int IdUnit
         {
-            get { return cr; }
+            get { return _idUnit; }
             set
             {
-                if (cr != value)
+                if (_idUnit != value)
                 {
-                    cr = value;
+                    _idUnit = value;
                     OnPropertyChanged("IdUnit");
                 }
             }
@@ -125,14 +125,14 @@ namespace ERespondentN.Data
     
         public Nullable<System.DateTime> DateStart
         {
-            get { return cs; }
+            get { return _dateStart; }
             set
             {
                 // Nullable comparison treats null and a date as different, so clearing or setting
                 // a date is always announced; two nulls are equal and stay silent.
-                if (cs != value)
+                if (_dateStart != value)
                 {
-                    cs = value;
+                    _dateStart = value;
                     OnPropertyChanged("DateStart");
                 }
             }
@@ -140,12 +140,12 @@ namespace ERespondentN.Data
     
         public Nullable<System.DateTime> DateEnd
         {
-            get { return ct; }
+            get { return _dateEnd; }
             set
             {
-                if (ct != value)
+                if (_dateEnd != value)
                 {
-                    ct = value;
+                    _dateEnd = value;
                     OnPropertyChanged("DateEnd");
                 }
             }
@@ -153,14 +153,14 @@ namespace ERespondentN.Data
     
         public virtual DirUnit DirUnit
         {
-            get { return cu; }
+            get { return _dirUnit; }
             set
             {
                 // Equals on a reference type without an override compares identity, so a different
                 // DirUnit instance with the same data still raises a notification.
-                if (!Equals(cu, value))
+                if (!Equals(_dirUnit, value))
                 {
-                    cu = value;
+                    _dirUnit = value;
                     OnPropertyChanged("DirUnit");
                 }
             }
@@ -168,12 +168,12 @@ namespace ERespondentN.Data
     
         public virtual ICollection<Sections> Section1Fuels
         {
-            get { return cv; }
+            get { return _section1Fuels; }
             set
             {
-                if (!Equals(cv, value))
+                if (!Equals(_section1Fuels, value))
                 {
-                    cv = value;
+                    _section1Fuels = value;
                     OnPropertyChanged("Section1Fuels");
                 }
             }

@@ -9,10 +9,10 @@ namespace ERespondentN.Data
     /// </summary>
     public class DirUnit : INotifyPropertyChanged
     {
-        private int cx;
-        private string cy;
-        private string cz;
-        private ICollection<DirProduct> da;
+        private int _idUnit;
+        private string _codeUnit;
+        private string _nameUnit;
+        private ICollection<DirProduct> _dirProducts;
 
         public DirUnit()
         {
@@ -24,12 +24,12 @@ namespace ERespondentN.Data
     
         public int IdUnit
         {
-            get { return cx; }
+            get { return _idUnit; }
             set
             {
-                if (cx != value)
+                if (_idUnit != value)
                 {
-                    cx = value;
+                    _idUnit = value;
                     OnPropertyChanged("IdUnit");
                 }
             }
@@ -37,14 +37,14 @@ namespace ERespondentN.Data
     
         public string CodeUnit
         {
-            get { return cy; }
+            get { return _codeUnit; }
             set
             {
                 // Ordinal, case-sensitive comparison: a code that differs only in case is treated
                 // as a new value.
-                if (!string.Equals(cy, value, StringComparison.Ordinal))
+                if (!string.Equals(_codeUnit, value, StringComparison.Ordinal))
                 {
-                    cy = value;
+                    _codeUnit = value;
                     OnPropertyChanged("CodeUnit");
                 }
             }
@@ -52,12 +52,12 @@ namespace ERespondentN.Data
     
         public string NameUnit
         {
-            get { return cz; }
+            get { return _nameUnit; }
             set
             {
-                if (!string.Equals(cz, value, StringComparison.Ordinal))
+                if (!string.Equals(_nameUnit, value, StringComparison.Ordinal))
                 {
-                    cz = value;
+                    _nameUnit = value;
                     OnPropertyChanged("NameUnit");
                 }
             }
@@ -65,14 +65,14 @@ namespace ERespondentN.Data
 
         public virtual ICollection<DirProduct> DirProducts
         {
-            get { return da; }
+            get { return _dirProducts; }
             set
             {
                 // Notifies only when a different collection instance is assigned; adding or
                 // removing items inside the set raises nothing from here.
-                if (!Equals(da, value))
+                if (!Equals(_dirProducts, value))
                 {
-                    da = value;
+                    _dirProducts = value;
                     OnPropertyChanged("DirProducts");
                 }
             }

@@ -10,13 +10,13 @@ namespace ERespondentN.Data
     /// </summary>
     public class Report : INotifyPropertyChanged
     {
-        private int dd;
-        private int de;
-        private short df;
-        private short dg;
-        private bool dh;
-        private DirEnt di;
-        private ICollection<ReportVersion> dj;
+        private int _idReport;
+        private int _idEnt;
+        private short _year;
+        private short _quarter;
+        private bool _isYearReport;
+        private DirEnt _dirEnt;
+        private ICollection<ReportVersion> _reportVersions;
 
         public Report()
         {
@@ -30,12 +30,12 @@ namespace ERespondentN.Data
     
         public int IdReport
         {
-            get { return dd; }
+            get { return _idReport; }
             set
             {
-                if (dd != value)
+                if (_idReport != value)
                 {
-                    dd = value;
+                    _idReport = value;
                     OnPropertyChanged("IdReport");
                 }
             }
@@ -43,12 +43,12 @@ namespace ERespondentN.Data
     
         public int IdEnt
         {
-            get { return de; }
+            get { return _idEnt; }
             set
             {
-                if (de != value)
+                if (_idEnt != value)
                 {
-                    de = value;
+                    _idEnt = value;
                     OnPropertyChanged("IdEnt");
                 }
             }
@@ -59,12 +59,12 @@ namespace ERespondentN.Data
         /// </summary>
         public short Year
         {
-            get { return df; }
+            get { return _year; }
             set
             {
-                if (df != value)
+                if (_year != value)
                 {
-                    df = value;
+                    _year = value;
                     OnPropertyChanged("Year");
                 }
             }
@@ -72,12 +72,12 @@ namespace ERespondentN.Data
     
         public short Quarter
         {
-            get { return dg; }
+            get { return _quarter; }
             set
             {
-                if (dg != value)
+                if (_quarter != value)
                 {
-                    dg = value;
+                    _quarter = value;
                     OnPropertyChanged("Quarter");
                 }
             }
@@ -85,12 +85,12 @@ namespace ERespondentN.Data
     
         public bool IsYearReport
         {
-            get { return dh; }
+            get { return _isYearReport; }
             set
             {
-                if (dh != value)
+                if (_isYearReport != value)
                 {
-                    dh = value;
+                    _isYearReport = value;
                     OnPropertyChanged("IsYearReport");
                 }
             }
@@ -98,14 +98,14 @@ namespace ERespondentN.Data
     
         public virtual DirEnt DirEnt
         {
-            get { return di; }
+            get { return _dirEnt; }
             set
             {
                 // Compared by identity unless DirEnt overrides Equals; a reloaded copy of the same
                 // enterprise still notifies.
-                if (!Equals(di, value))
+                if (!Equals(_dirEnt, value))
                 {
-                    di = value;
+                    _dirEnt = value;
                     OnPropertyChanged("DirEnt");
                 }
             }
@@ -113,12 +113,12 @@ namespace ERespondentN.Data
     
         public virtual ICollection<ReportVersion> ReportVersions
         {
-            get { return dj; }
+            get { return _reportVersions; }
             set
             {
-                if (!Equals(dj, value))
+                if (!Equals(_reportVersions, value))
                 {
-                    dj = value;
+                    _reportVersions = value;
                     OnPropertyChanged("ReportVersions");
                 }
             }

@@ -10,20 +10,20 @@ namespace ERespondentN.Data
     /// </summary>
     public class ReportVersion : INotifyPropertyChanged
     {
-        private int dl;
-        private int dm;
-        private System.DateTime dn;
-        private System.DateTime dq;
-        private bool dr;
-        private bool ds;
-        private Nullable<System.DateTime> dv;
-        private string dw;
-        private string dx;
-        private string dy;
-        private bool dz;
-        private Report ea;
-        private ICollection<Ticket> eb;
-        private ICollection<Sections> ec;
+        private int _idReportVersion;
+        private int _idReport;
+        private System.DateTime _dateCreation;
+        private System.DateTime _dateEdit;
+        private bool _isVerified;
+        private bool _isApproved;
+        private Nullable<System.DateTime> _dateApproval;
+        private string _commentFIO;
+        private string _commentPhoneNumber;
+        private string _commentEmail;
+        private bool _isReadonly;
+        private Report _report;
+        private ICollection<Ticket> _tickets;
+        private ICollection<Sections> _sections;
 
         public ReportVersion()
         {
@@ -36,12 +36,12 @@ namespace ERespondentN.Data
     
         public int IdReportVersion
         {
-            get { return dl; }
+            get { return _idReportVersion; }
             set
             {
-                if (dl != value)
+                if (_idReportVersion != value)
                 {
-                    dl = value;
+                    _idReportVersion = value;
                     OnPropertyChanged("IdReportVersion");
                 }
             }
@@ -49,12 +49,12 @@ namespace ERespondentN.Data
     
         public int IdReport
         {
-            get { return dm; }
+            get { return _idReport; }
             set
             {
-                if (dm != value)
+                if (_idReport != value)
                 {
-                    dm = value;
+                    _idReport = value;
                     OnPropertyChanged("IdReport");
                 }
             }
@@ -62,14 +62,14 @@ namespace ERespondentN.Data
     
         public System.DateTime DateCreation
         {
-            get { return dn; }
+            get { return _dateCreation; }
             set
             {
                 // DateTime equality compares ticks only, so two values that differ only in Kind
                 // count as equal and raise no notification.
-                if (!Equals(dn, value))
+                if (!Equals(_dateCreation, value))
                 {
-                    dn = value;
+                    _dateCreation = value;
                     OnPropertyChanged("DateCreation");
                 }
             }
@@ -77,13 +77,13 @@ namespace ERespondentN.Data
     
         public System.DateTime DateEdit
         {
-            get { return dq; }
+            get { return _dateEdit; }
             set
             {
                 // A change of only a few ticks still counts as an edit and is announced.
-                if (!Equals(dq, value))
+                if (!Equals(_dateEdit, value))
                 {
-                    dq = value;
+                    _dateEdit = value;
                     OnPropertyChanged("DateEdit");
                 }
             }
@@ -91,12 +91,12 @@ namespace ERespondentN.Data
     
         public bool IsVerified
         {
-            get { return dr; }
+            get { return _isVerified; }
             set
             {
-                if (dr != value)
+                if (_isVerified != value)
                 {
-                    dr = value;
+                    _isVerified = value;
                     OnPropertyChanged("IsVerified");
                 }
             }
@@ -104,12 +104,12 @@ namespace ERespondentN.Data
     
         public bool IsApproved
         {
-            get { return ds; }
+            get { return _isApproved; }
             set
             {
-                if (ds != value)
+                if (_isApproved != value)
                 {
-                    ds = value;
+                    _isApproved = value;
                     OnPropertyChanged("IsApproved");
                 }
             }
@@ -117,14 +117,14 @@ namespace ERespondentN.Data
     
         public Nullable<System.DateTime> DateApproval
         {
-            get { return dv; }
+            get { return _dateApproval; }
             set
             {
                 // Null and any date are unequal, so clearing the approval date is announced like
                 // setting it.
-                if (dv != value)
+                if (_dateApproval != value)
                 {
-                    dv = value;
+                    _dateApproval = value;
                     OnPropertyChanged("DateApproval");
                 }
             }
@@ -132,14 +132,14 @@ namespace ERespondentN.Data
     
         public string CommentFIO
         {
-            get { return dw; }
+            get { return _commentFIO; }
             set
             {
                 // Contact fields use ordinal comparison; a change of case or of surrounding spaces
                 // is treated as new input.
-                if (!string.Equals(dw, value, StringComparison.Ordinal))
+                if (!string.Equals(_commentFIO, value, StringComparison.Ordinal))
                 {
-                    dw = value;
+                    _commentFIO = value;
                     OnPropertyChanged("CommentFIO");
                 }
             }
@@ -147,12 +147,12 @@ namespace ERespondentN.Data
     
         public string CommentPhoneNumber
         {
-            get { return dx; }
+            get { return _commentPhoneNumber; }
             set
             {
-                if (!string.Equals(dx, value, StringComparison.Ordinal))
+                if (!string.Equals(_commentPhoneNumber, value, StringComparison.Ordinal))
                 {
-                    dx = value;
+                    _commentPhoneNumber = value;
                     OnPropertyChanged("CommentPhoneNumber");
                 }
             }
@@ -160,12 +160,12 @@ namespace ERespondentN.Data
     
         public string CommentEmail
         {
-            get { return dy; }
+            get { return _commentEmail; }
             set
             {
-                if (!string.Equals(dy, value, StringComparison.Ordinal))
+                if (!string.Equals(_commentEmail, value, StringComparison.Ordinal))
                 {
-                    dy = value;
+                    _commentEmail = value;
                     OnPropertyChanged("CommentEmail");
                 }
             }
@@ -173,14 +173,14 @@ namespace ERespondentN.Data
     
         public bool IsReadonly
         {
-            get { return dz; }
+            get { return _isReadonly; }
             set
             {
                 // Only a flag; nothing in this class blocks setters when it is true, so any write
                 // protection rests with the code that reads it.
-                if (dz != value)
+                if (_isReadonly != value)
                 {
-                    dz = value;
+                    _isReadonly = value;
                     OnPropertyChanged("IsReadonly");
                 }
             }
@@ -188,14 +188,14 @@ namespace ERespondentN.Data
 
         public virtual Report Report
         {
-            get { return ea; }
+            get { return _report; }
             set
             {
                 // Identity comparison: assigning another instance of the same report still raises
                 // a notification.
-                if (!Equals(ea, value))
+                if (!Equals(_report, value))
                 {
-                    ea = value;
+                    _report = value;
                     OnPropertyChanged("Report");
                 }
             }
@@ -203,12 +203,12 @@ namespace ERespondentN.Data
     
         public virtual ICollection<Ticket> Tickets
         {
-            get { return eb; }
+            get { return _tickets; }
             set
             {
-                if (!Equals(eb, value))
+                if (!Equals(_tickets, value))
                 {
-                    eb = value;
+                    _tickets = value;
                     OnPropertyChanged("Tickets");
                 }
             }
@@ -216,14 +216,14 @@ namespace ERespondentN.Data
     
         public virtual ICollection<Sections> Sections
         {
-            get { return ec; }
+            get { return _sections; }
             set
             {
                 // Only replacing the whole collection raises a notification; changes to its items
                 // do not.
-                if (!Equals(ec, value))
+                if (!Equals(_sections, value))
                 {
-                    ec = value;
+                    _sections = value;
                     OnPropertyChanged("Sections");
                 }
             }
