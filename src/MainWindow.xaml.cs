@@ -42,7 +42,7 @@ namespace ERespondentN
             return new GridReportState
             {
                 IdReport = FocusedReport?.IdReport,
-                IdReportVerion = FocusedVersion?.IdReportVersion,
+                IdReportVersion = FocusedVersion?.IdReportVersion,
                 IdTicket = FocusedTicket?.IdTicket
             };
         }
@@ -55,7 +55,7 @@ namespace ERespondentN
             gridReports.RefreshData();
             gridReports.CurrentItem = Helper.Conn.Report.Local.FirstOrDefault(r => r.IdReport == state.IdReport);
             FilterVersions();
-            gridVersions.CurrentItem = Helper.Conn.ReportVersion.Local.FirstOrDefault(v => v.IdReportVersion == state.IdReportVerion);
+            gridVersions.CurrentItem = Helper.Conn.ReportVersion.Local.FirstOrDefault(v => v.IdReportVersion == state.IdReportVersion);
             FilterTickets();
             gridTickets.CurrentItem = Helper.Conn.Ticket.Local.FirstOrDefault(t => t.IdTicket == state.IdTicket);
             UpdateButtons();
@@ -106,7 +106,7 @@ namespace ERespondentN
         private void ShowVersion(ReportVersion version)
         {
             if (version != null)
-                RefreshGrids(new GridReportState { IdReport = version.IdReport, IdReportVerion = version.IdReportVersion });
+                RefreshGrids(new GridReportState { IdReport = version.IdReport, IdReportVersion = version.IdReportVersion });
         }
 
         private void NewReportItem_OnItemClick(object sender, ItemClickEventArgs e)

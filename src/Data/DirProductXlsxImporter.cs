@@ -168,7 +168,7 @@ namespace ERespondentN.Data
                 return false;
             if (!OpenExcelFile(excelFileName, out IXLWorksheet worksheet))
                 return false;
-            // Unit lookup in SetDirProductVales can add and save new units to the local database
+            // Unit lookup in SetDirProductValues can add and save new units to the local database
             // even though this only writes XML.
             var progressBar = new ProgressBar("Обработано строк:", worksheet.Rows().Count() - FirstDataRow + 1, 0)
             {
@@ -204,7 +204,7 @@ namespace ERespondentN.Data
                     return false;
                 }
                 DirProduct dirProduct = new DirProduct();
-                SetDirProductVales(dirProduct, worksheet.Row(rowIndex));
+                SetDirProductValues(dirProduct, worksheet.Row(rowIndex));
                 xProducts.Add(new XElement(Product
                     , new XAttribute(nameof(DirProduct.CodeProduct), dirProduct.CodeProduct)
                     , new XAttribute(nameof(DirProduct.NameProduct), dirProduct.NameProduct)
@@ -300,7 +300,7 @@ namespace ERespondentN.Data
             if (row.Cell(CodeProductColumn).IsEmpty() || row.Cell(CodeUnitColumn).IsEmpty())
                 return false;
             DirProduct dp = new DirProduct();
-            SetDirProductVales(dp, row);
+            SetDirProductValues(dp, row);
             base.UpdateDirProduct(dp);
             return true;
         }
@@ -308,7 +308,7 @@ namespace ERespondentN.Data
         /// <summary>
         /// Resolving the unit code can create and save a new unit.
         /// </summary>
-        private void SetDirProductVales(DirProduct dirProduct, IXLRow row)
+        private void SetDirProductValues(DirProduct dirProduct, IXLRow row)
         {
             dirProduct.CodeProduct = GetStringCellValueFromRow(row, CodeProductColumn);
             dirProduct.NameProduct = GetStringCellValueFromRow(row, NameProductColumn);

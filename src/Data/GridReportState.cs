@@ -6,7 +6,7 @@ namespace ERespondentN.Data
     public class GridReportState
     {
         public int? IdReport { get; set; }
-        public int? IdReportVerion { get; set; }
+        public int? IdReportVersion { get; set; }
         public int? IdTicket { get; set; }
     }
 }

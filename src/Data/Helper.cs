@@ -66,7 +66,7 @@ namespace ERespondentN.Data
         /// <summary>
         /// Phase for quarter 4, it is also the phase for year report
         /// </summary>
-        public static int IsYearReprotPhase = 4;
+        public static int IsYearReportPhase = 4;
 
         public static List<int> Id9001 { get; set; }
         public static List<int> Id9010 { get; set; }

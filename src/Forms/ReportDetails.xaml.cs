@@ -50,7 +50,7 @@ namespace ERespondentN.Forms
             // redraws only once.
             gridSections.BeginDataUpdate();
 
-            // Jsut in case (backward compatibility)
+            // Just in case (backward compatibility)
             Helper.AddNewSectionsTotals(_rv);
             Helper.FixArchivedProducts(_rv);
             Helper.ResetSortOrder(_rv);
@@ -473,8 +473,8 @@ namespace ERespondentN.Forms
             gridSections.BeginDataUpdate();
 
             var section = gridSections.GetFocusedRow() as Sections;
-            var currVidibleIndex = gridSections.GetRowVisibleIndexByHandle(tableViewSections.FocusedRowHandle);
-            var nextVisibleIndex = currVidibleIndex + 1;
+            var currVisibleIndex = gridSections.GetRowVisibleIndexByHandle(tableViewSections.FocusedRowHandle);
+            var nextVisibleIndex = currVisibleIndex + 1;
             var nextRowHandle = gridSections.GetRowHandleByVisibleIndex(nextVisibleIndex);
 
             if (section != null && gridSections.IsValidRowHandle(nextRowHandle))
@@ -500,8 +500,8 @@ namespace ERespondentN.Forms
             gridSections.BeginDataUpdate();
 
             var section = gridSections.GetFocusedRow() as Sections;
-            var currVidibleIndex = gridSections.GetRowVisibleIndexByHandle(tableViewSections.FocusedRowHandle);
-            var nextVisibleIndex = currVidibleIndex - 1;
+            var currVisibleIndex = gridSections.GetRowVisibleIndexByHandle(tableViewSections.FocusedRowHandle);
+            var nextVisibleIndex = currVisibleIndex - 1;
             var nextRowHandle = gridSections.GetRowHandleByVisibleIndex(nextVisibleIndex);
 
             // A row at 9000 or more stays at the bottom, so it is never moved up.

@@ -25,7 +25,7 @@ namespace ERespondentN.Send
 
         private BackgroundWorker _backgroundWorkerSend = new BackgroundWorker();
         private Message _message;
-        private Ticket _ticketT;
+        private Ticket _ticket;
         private AvCryptMail _objAvCrypt;
 
         public SendReport(Uri uriReceivingCenter)
@@ -39,7 +39,7 @@ namespace ERespondentN.Send
         {
             get
             {
-                return _ticketT;
+                return _ticket;
             }
         }
 
@@ -65,7 +65,7 @@ namespace ERespondentN.Send
                 Code = version.Report.DirEnt.OKPO,
                 Year = version.Report.Year,
                 Quarter = version.Report.Quarter,
-                Phase = version.Report.IsYearReport ? Helper.IsYearReprotPhase : 1,
+                Phase = version.Report.IsYearReport ? Helper.IsYearReportPhase : 1,
                 IndexForm = _indexForm,
                 Version = Assembly.GetExecutingAssembly().GetName().Version,
                 XmlData = BuildReport(version)
@@ -324,15 +324,15 @@ namespace ERespondentN.Send
             {
                 // If DoWork threw, reading e.Result throws, and the catch below shows the error
                 // without raising CompileTicket.
-                _ticketT = (Ticket)e.Result;
+                _ticket = (Ticket)e.Result;
 
                 var ticket = new Data.Ticket();
                 ticket.ReportVersion = _version;
 
                 ticket.IdReportVersion = _version.IdReportVersion;
-                ticket.DateProcessing = _ticketT.ReceiveDate;
-                ticket.Details = _ticketT.Detalization;
-                ticket.IsSuccess = _ticketT.FinalResultAsBoolean;
+                ticket.DateProcessing = _ticket.ReceiveDate;
+                ticket.Details = _ticket.Detalization;
+                ticket.IsSuccess = _ticket.FinalResultAsBoolean;
 
                 _version.Tickets.Add(ticket);
 

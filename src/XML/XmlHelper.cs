@@ -47,7 +47,7 @@ namespace ERespondentN.XML
                     new XAttribute("UNP", _version.Report.DirEnt.UNP),
                     new XAttribute("YEAR", _version.Report.Year),
                     new XAttribute("QUARTER", _version.Report.Quarter),
-                    new XAttribute("PHASE", _version.Report.IsYearReport ? Helper.IsYearReprotPhase : 1),
+                    new XAttribute("PHASE", _version.Report.IsYearReport ? Helper.IsYearReportPhase : 1),
                     new XAttribute("ISYEAR", _version.Report.IsYearReport),
                     new XAttribute("TYPE", 2),
                     new XAttribute("ISREADONLY", _version.IsReadonly),
