@@ -626,7 +626,7 @@ namespace ERespondentN.Data
         public static bool IsDataRow(int index)
         {
             // These three sentinel row handles are treated as non-data rows.
-            return !new List<int> { int.MinValue, -2147483647, -999997 }.Contains(index);
+            return !new List<int> { GridControl.InvalidRowHandle, GridControl.NewItemRowHandle, -999997 }.Contains(index);
         }
 
         public static string GetTableNameByIdName(string idName, bool isDir)

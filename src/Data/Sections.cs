@@ -17,7 +17,7 @@ namespace ERespondentN.Data
         /// </summary>
         public Sections()
         {
-            SectionNumber = 1;
+            SectionNumber = Helper.Section1Fuel;
         }
 
         #region Primitive Properties

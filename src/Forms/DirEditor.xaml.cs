@@ -106,7 +106,6 @@ namespace ERespondentN.Forms
                         // A foreign-key column becomes a drop-down over the referenced table. It
                         // stores the Id and shows that table's code column, and a null value
                         // cannot be entered.
-                        GridColumn col = c;
                         LookUpEditSettings les = new LookUpEditSettings();
                         les.ValueMember = c.FieldName;
                         les.DisplayMember = Helper.GetCodeColumnNameByTableName(
@@ -114,7 +113,7 @@ namespace ERespondentN.Forms
                         les.ItemsSource =
                             GetDataSourceByTableName(Helper.GetTableNameByIdName(c.FieldName, true)).Local;
                         les.AllowNullInput = false;
-                        col.EditSettings = les;
+                        c.EditSettings = les;
 
                     }
                 }

@@ -21,7 +21,7 @@ namespace ERespondentN.Forms
     {
         private int _idReportVersion;
         private bool _allowEdit;
-        private int _currentSectionNumber = 1;		// 1 => Секция 1 (бензин); 2 => Секция 2 (тепло); 3 => Секция 3 (электричество);
+        private int _currentSectionNumber = Helper.Section1Fuel;		// 1 => Секция 1 (бензин); 2 => Секция 2 (тепло); 3 => Секция 3 (электричество);
         private int _idProductNewRow;
         private ReportVersion _rv;
 
@@ -366,7 +366,7 @@ namespace ERespondentN.Forms
         {
             if ((sender as BarCheckItem).IsChecked == true)
             {
-                _currentSectionNumber = 1;
+                _currentSectionNumber = Helper.Section1Fuel;
                 SetDirProductFilterString("[IsFuel]='True'");
                 SetIdProductNewRow();
                 SetSectionIdProduct();
@@ -379,7 +379,7 @@ namespace ERespondentN.Forms
         {
             if ((sender as BarCheckItem).IsChecked == true)
             {
-                _currentSectionNumber = 2;
+                _currentSectionNumber = Helper.Section2Heat;
                 SetIdProductNewRow();
                 SetDirProductFilterString("[IsHeat]='True'");
                 SetSectionIdProduct();
@@ -392,7 +392,7 @@ namespace ERespondentN.Forms
         {
             if ((sender as BarCheckItem).IsChecked == true)
             {
-                _currentSectionNumber = 3;
+                _currentSectionNumber = Helper.Section3Electro;
                 SetIdProductNewRow();
                 SetDirProductFilterString("[IsElectro]='True'");
                 SetSectionIdProduct();
@@ -405,8 +405,8 @@ namespace ERespondentN.Forms
         {
             // The product lookup offers only products of the current kind, leaves out 9001, 9100
             // and 9010, and hides products that have an end date.
-            FilterString = filter + " AND [CodeProduct] != '9001' AND [CodeProduct] != '9100'" +
-                "  AND [CodeProduct] != '9010' AND IsNullOrEmpty([DateEnd])";
+            FilterString = filter + $" AND [CodeProduct] != '{Helper.S9001}' AND [CodeProduct] != '{Helper.S9100}'" +
+                $"  AND [CodeProduct] != '{Helper.S9010}' AND IsNullOrEmpty([DateEnd])";
         }
 
         private void PART_GridControl_Loaded(object sender, RoutedEventArgs e)

@@ -90,8 +90,6 @@ namespace ERespondentN.Send
         /// </summary>
         private Ticket Send_message()
         {
-            var myBinding = new WSHttpBinding();
-
             var remoteEndpoint = new ServiceReceiveClient("wsBind_IServiceReceive", endPoint);
             Ticket ticket = null;
 
